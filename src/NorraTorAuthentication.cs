@@ -28,9 +28,9 @@ namespace ZaltaLia
             // the time zone does not shift it.
             var epochTimeSpanFromLocalTime = (now.ToUniversalTime() - unixEpoch).TotalMilliseconds;
 
-            // exp is 23 minutes after iat (23 * 60 seconds), whatever the variable name says; for
-            // example iat 1,000,000 ms gives exp 2,380,000 ms.
-            var epochTimeSpanFromLocalTimePlusTwoMins = (now.AddSeconds(23 * 60).ToUniversalTime() - unixEpoch).TotalMilliseconds;
+            // exp is 2 minutes after iat (2 * 60 seconds); for example iat 1,000,000 ms gives exp
+            // 1,120,000 ms.
+            var epochTimeSpanFromLocalTimePlusTwoMins = (now.AddSeconds(2 * 60).ToUniversalTime() - unixEpoch).TotalMilliseconds;
 
             var ppmRequest = new PPMRequest
             {
