@@ -13,7 +13,7 @@ namespace ZaltaLia.Tests
 {
     public class AuthenticationTests
     {
-        private static readonly string Key = Convert.ToBase64String(Encoding.ASCII.GetBytes("a shared key of thirty-two bytes"));
+        internal static readonly string Key = Convert.ToBase64String(Encoding.ASCII.GetBytes("a shared key of thirty-two bytes"));
         private static readonly string OtherKey = Convert.ToBase64String(Encoding.ASCII.GetBytes("another key, also 32 bytes long."));
 
         [Fact]
