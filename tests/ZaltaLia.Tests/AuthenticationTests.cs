@@ -64,6 +64,22 @@ namespace ZaltaLia.Tests
             Assert.Equal(1, boxes);
         }
 
+        [Theory]
+        [InlineData("203.0.113.9 50022 22", "203.0.113.9")]
+        [InlineData(null, null)]
+        public void ClientAddressIsTheSessionsSshClient(string sshClient, string clientAddress)
+        {
+            Environment.SetEnvironmentVariable("SSH_CLIENT", sshClient);
+            try
+            {
+                Assert.Equal(clientAddress, PPMAttributesCollector.GetClientAddress());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SSH_CLIENT", null);
+            }
+        }
+
         /// <summary>
         /// Runs the action with a timer on this thread that closes every open form and counts
         /// them: under Mono it fires inside a message box's own loop.
