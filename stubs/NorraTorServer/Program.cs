@@ -44,10 +44,10 @@ namespace NorraTorServer
                     {
                         body = reader.ReadToEnd();
                     }
-                    var response = Answer(HttpUtility.ParseQueryString(body)["ppm_request"], key, approvedUsers);
-                    answer = " " + response.ToString(Formatting.None);
+                    var response = Answer(HttpUtility.ParseQueryString(body)["ppm_request"], key, approvedUsers).ToString(Formatting.None);
+                    answer = " " + response;
                     context.Response.StatusCode = 200;
-                    var bytes = Encoding.UTF8.GetBytes("ppm_response=" + JWT.Encode(response.ToString(), key, JwsAlgorithm.HS256));
+                    var bytes = Encoding.UTF8.GetBytes("ppm_response=" + JWT.Encode(response, key, JwsAlgorithm.HS256));
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 }
                 else
