@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace ZaltaLia.Tests
@@ -14,9 +12,8 @@ namespace ZaltaLia.Tests
         [InlineData(@"CORP\bob", 1)]
         public void ProgramSignsInOnlyAUserTheServerApproves(string qualifiedUserName, int exitCode)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            var listener = UtilsTests.Listen();
+            var address = UtilsTests.Address(listener);
             listener.Stop();
 
             var serverPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorraTorServer.exe");

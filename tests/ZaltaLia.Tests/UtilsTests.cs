@@ -59,14 +59,14 @@ namespace ZaltaLia.Tests
             }
         }
 
-        private static TcpListener Listen()
+        internal static TcpListener Listen()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             return listener;
         }
 
-        private static string Address(TcpListener listener)
+        internal static string Address(TcpListener listener)
         {
             return "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
         }
