@@ -168,7 +168,12 @@ namespace ZaltaLia
 
         private static string GetOperationSystemName()
         {
-            var name = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            object name;
+            using (var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem"))
+            using (var operatingSystems = searcher.Get())
+            {
+                name = operatingSystems.OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            }
             // Falls back to "Unknown" when WMI returns no Caption.
             var result = name != null ? name.ToString() : "Unknown";
 
