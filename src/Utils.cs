@@ -46,13 +46,17 @@ namespace ZaltaLia
                     catch (WebException we)
                     {
                         log.Error(string.Format("Failed to connect with NorraTor: {0}", we));
-                        if (we.Status == WebExceptionStatus.Timeout)
+                        // An error status such as 408 comes as the exception's response.
+                        using (HttpWebResponse errorResponse = we.Response as HttpWebResponse)
                         {
-                            continue;
-                        }
-                        else
-                        {
-                            return false;
+                            if (we.Status == WebExceptionStatus.Timeout || (errorResponse != null && errorResponse.StatusCode == HttpStatusCode.RequestTimeout))
+                            {
+                                continue;
+                            }
+                            else
+                            {
+                                return false;
+                            }
                         }
                     }
                 } 
