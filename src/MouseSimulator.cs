@@ -84,17 +84,17 @@ namespace ZaltaLia
         /// </summary>
         public static void MoveMouse(int x, int y)
         {
-            var mouseDownInput = new INPUT();
-            mouseDownInput.type = SendInputEventType.InputMouse;
-            mouseDownInput.mkhi.mi.dwFlags = MouseEventFlags.MOUSEEVENTF_MOVE;
-            mouseDownInput.mkhi.mi.dx = x;
-            mouseDownInput.mkhi.mi.dy = y;
-            mouseDownInput.mkhi.mi.mouseData = 0;
-            mouseDownInput.mkhi.mi.time = 0;
-            mouseDownInput.mkhi.mi.dwExtraInfo = new IntPtr(0);
+            var mouseMoveInput = new INPUT();
+            mouseMoveInput.type = SendInputEventType.InputMouse;
+            mouseMoveInput.mkhi.mi.dwFlags = MouseEventFlags.MOUSEEVENTF_MOVE;
+            mouseMoveInput.mkhi.mi.dx = x;
+            mouseMoveInput.mkhi.mi.dy = y;
+            mouseMoveInput.mkhi.mi.mouseData = 0;
+            mouseMoveInput.mkhi.mi.time = 0;
+            mouseMoveInput.mkhi.mi.dwExtraInfo = IntPtr.Zero;
             // The size passed is the full INPUT, not just the mouse part, because SendInput checks
             // cbSize against its own INPUT size and rejects the call on a mismatch.
-            SendInput(1, ref mouseDownInput, Marshal.SizeOf(new INPUT()));
+            SendInput(1, ref mouseMoveInput, Marshal.SizeOf(new INPUT()));
         }
         /// <summary>
         /// Down and up go as two separate SendInput calls; the press lands at the current pointer
