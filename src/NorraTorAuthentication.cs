@@ -66,9 +66,9 @@ namespace ZaltaLia
 
             ppmRequest.attributes = attributes;
 
-            var jwtLowerCase = JwtHmacUtil.Sign((ppmRequest.toJson()), base64Key);
+            var jwt = JwtHmacUtil.Sign(ppmRequest.toJson(), base64Key);
 
-            var postData = "iss=\"\"&idp_account_id=" + orgAlias + "&ppm_request=" + jwtLowerCase;
+            var postData = "iss=\"\"&idp_account_id=" + orgAlias + "&ppm_request=" + jwt;
 
             // The logged body contains the full signed token.
             log.Debug(string.Format("Sending the following data to the server: {0}", postData));
@@ -156,7 +156,7 @@ namespace ZaltaLia
             {
                 // A byte is 0..255 and 256 is not a multiple of 62, so the first 8 symbols
                 // (indexes 0..7, from remainders 248..255) appear slightly more often.
-                int idx = bytes[i] % (REQUEST_ID_ALLOWED_CHARACTERS.Length);
+                int idx = bytes[i] % REQUEST_ID_ALLOWED_CHARACTERS.Length;
                 ret[i] = REQUEST_ID_ALLOWED_CHARACTERS[idx];
             }
             return new string(ret);

@@ -26,7 +26,7 @@ namespace ZaltaLia
             // Blocks Ctrl+P alone; returning true in OnPreKeyEvent stops the browser from handling
             // the key.
             if (modifiers == CefEventFlags.ControlDown && 
-                windowsKeyCode == ((int)System.Windows.Forms.Keys.P))
+                windowsKeyCode == (int)System.Windows.Forms.Keys.P)
             {
                 return true;
             }
