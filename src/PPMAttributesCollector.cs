@@ -19,9 +19,9 @@ namespace ZaltaLia
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(PPMAttributesCollector));
         /// <summary>
-        /// 14 is the position of WTSClientAddress in WTS_INFO_CLASS, passed as a raw int.
+        /// WTSQuerySessionInformation takes the info class as a raw int.
         /// </summary>
-        private const int ClientAddress = 14;
+        private const int ClientAddress = (int)WTS_INFO_CLASS.WTSClientAddress;
         /// <summary>
         /// -1 selects the calling process's own session; a zero handle selects the local server.
         /// </summary>
@@ -74,7 +74,7 @@ namespace ZaltaLia
              
             // Booleans are sent as lowercase "true"/"false" text.
             attributes.Add(new PPMAttribute("norratorIsRemote", 
-                remoteSession ? true.ToString().ToLower() : false.ToString().ToLower()));
+                remoteSession.ToString().ToLower()));
 
             string ipAttribute = string.Empty;
             string authenticationLocation = string.Empty;
@@ -135,16 +135,15 @@ namespace ZaltaLia
         {
             // Returns the first IPv4 entry in resolver order; with several adapters that need not
             // be the active one.
-            IPHostEntry host;
-            host = Dns.GetHostEntry(Dns.GetHostName());
+            IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ip in host.AddressList)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    var strip = ip.ToString();
+                    var localIp = ip.ToString();
 
-                    log.Debug(string.Format("the local ip is: {0}", strip));
-                    return strip;
+                    log.Debug(string.Format("the local ip is: {0}", localIp));
+                    return localIp;
                 }
             }
             throw new Exception("Local IP Address Not Found!");
@@ -193,8 +192,7 @@ namespace ZaltaLia
                 return null;
             }
 
-            WF_CLIENT_ADDRESS wfca = new PPMAttributesCollector.WF_CLIENT_ADDRESS();
-            wfca = (WF_CLIENT_ADDRESS)Marshal.PtrToStructure(buffer, wfca.GetType());
+            var wfca = (WF_CLIENT_ADDRESS)Marshal.PtrToStructure(buffer, typeof(WF_CLIENT_ADDRESS));
 
             // IPv4 octets start at byte 2 of Address, so bytes 2..5 form the dotted address; other
             // address families come out as meaningless numbers.
