@@ -92,13 +92,13 @@ namespace ZaltaLia
                 }
             }
 
-            var organizaitonDomain = RegistryUtils.ReadFromRegistry("OrganizationDomain");
+            var organizationDomain = RegistryUtils.ReadFromRegistry("OrganizationDomain");
 
-            if (!string.IsNullOrWhiteSpace(organizaitonDomain))
+            if (!string.IsNullOrWhiteSpace(organizationDomain))
             {
                 // Plain concatenation, so the stored value must include its own separator such as
                 // "@".
-                qualifiedUserName += organizaitonDomain.Trim();
+                qualifiedUserName += organizationDomain.Trim();
             }
 
             log.Debug(string.Format("The user name after removing domain is: {0}", qualifiedUserName));
@@ -113,7 +113,7 @@ namespace ZaltaLia
         private static string GetAuthenticatorHeartBeatAddress(AuthenticationData authenticationData)
         {
             string result = authenticationData.AuthenticatorBaseAddress;
-            if (!result.EndsWith("/" + "ppm"))
+            if (!result.EndsWith("/ppm"))
             {
                 log.Warn(string.Format("the url might be invalid: {0}", result));
 
@@ -121,7 +121,7 @@ namespace ZaltaLia
             }
             else 
             {
-                return result.Substring(0, result.Length - ("/" + "ppm").Length) + "/" + "heartbeat";
+                return result.Substring(0, result.Length - "/ppm".Length) + "/heartbeat";
             }         
         }
         
@@ -146,8 +146,7 @@ namespace ZaltaLia
                 // is ignored.
                 if (!string.IsNullOrWhiteSpace(authenticationData.ProxyUserName))
                 {
-                    ICredentials credentials = new NetworkCredential(authenticationData.ProxyUserName, authenticationData.ProxyPassword);
-                    proxy.Credentials = credentials;
+                    proxy.Credentials = new NetworkCredential(authenticationData.ProxyUserName, authenticationData.ProxyPassword);
                 }
 
                 request.Proxy = proxy;
